@@ -893,8 +893,8 @@ namespace Viewer
                     long total = fsread.Length;
 					endline=Math.Min(endline, total);
                     this.Text=filedetail.Name + ": " + startline.ToString("x8") + "-" + endline.ToString("x8") + " of " + total.ToString("x8");
-                    thistextshadow = this.Text;
                     ShowReg();
+                    thistextshadow = this.Text;
 				}
 			}
 		}
@@ -1034,7 +1034,7 @@ namespace Viewer
 							int temp2=i+1;
 							temp=temp2.ToString ("n0") + "\t" + temp;
 						}
-                        string tocheck = MakeText(i, temp.TrimEnd());
+                        string tocheck = MakeText(i, StripCRLF(temp.TrimEnd()));
                         if (tocheck.StartsWith(ff.ToString()))
                         {
                             if (lst.Items.Count > 1)
@@ -1215,6 +1215,7 @@ namespace Viewer
             lblUnsup.Parent=pict;
             if (initialx!=0 && initialy!=0)
             {
+                this.StartPosition = FormStartPosition.Manual;
                 this.Top = initialy;
                 this.Left = initialx;
             }
@@ -1741,6 +1742,7 @@ namespace Viewer
 			string h=(string) hktest.GetValue("H", "");
 			if (x!="") 
 			{
+				this.StartPosition=FormStartPosition.Manual;
 				this.Top=Convert.ToInt32(y);
 				this.Left=Convert.ToInt32 (x);
 			}
@@ -1762,7 +1764,7 @@ namespace Viewer
 				lf.lfFaceName=tempname;
 				lf.lfHeight=Convert.ToInt32(tempsize);
 				lf.lfUnderline=Convert.ToByte(tempun);
-				Font fonttemp=Font.FromLogFont(lf);
+				Font fonttemp=new Font(lf.lfFaceName, Math.Abs(lf.lfHeight), (lf.lfWeight>=700?FontStyle.Bold:0)|(lf.lfItalic!=0?FontStyle.Italic:0)|(lf.lfUnderline!=0?FontStyle.Underline:0), GraphicsUnit.Pixel);
 				lst.Font=fonttemp;
             }
             tempbold = (string)hktest.GetValue("PrnFontBold", "400");
@@ -1778,7 +1780,7 @@ namespace Viewer
                 lf.lfFaceName = tempname;
                 lf.lfHeight = Convert.ToInt32(tempsize);
                 lf.lfUnderline = Convert.ToByte(tempun);
-                Font fonttemp = Font.FromLogFont(lf);
+                Font fonttemp = new Font(lf.lfFaceName, Math.Abs(lf.lfHeight), (lf.lfWeight >= 700 ? FontStyle.Bold : 0) | (lf.lfItalic != 0 ? FontStyle.Italic : 0) | (lf.lfUnderline != 0 ? FontStyle.Underline : 0), GraphicsUnit.Pixel);
                 rtf.Font = fonttemp;
             }
 

@@ -1,0 +1,231 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Drawing;
+using System.Drawing.Printing;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using Microsoft.Win32;
+using NUnit.Framework;
+
+namespace Viewer.Tests
+{
+	/// <summary>
+	/// Runs the viewer's jobs through frmMain as the program joins it, unregistered, under an X display.
+	/// </summary>
+	[TestFixture, RequiresSTA]
+	public class ViewerTests
+	{
+		string dir;
+		List<Form> forms = new List<Form>();
+		List<string> boxes = new List<string>();	//texts of the message boxes the program opened
+		System.Threading.Timer closer;
+
+		[SetUp]
+		public void SetUp()
+		{
+			dir = Path.Combine(Path.GetTempPath(), "viewer-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(dir);
+			Registry.CurrentUser.DeleteSubKeyTree(@"Software\Viewer", false);
+			boxes.Clear();
+			closer = new System.Threading.Timer(CloseBoxes, null, 100, 100);
+		}
+
+		[TearDown]
+		public void TearDown()
+		{
+			closer.Dispose();
+			foreach (Form f in forms) f.Dispose();
+			forms.Clear();
+			Directory.Delete(dir, true);
+		}
+
+		//closes each message box the program shows, on whatever thread it runs, keeping its text
+		void CloseBoxes(object state)
+		{
+			Form[] open;
+			try { open = Application.OpenForms.Cast<Form>().ToArray(); }
+			catch (InvalidOperationException) { return; }
+			foreach (Form box in open.Where(o => o.GetType().Name == "MessageBoxForm" && o.IsHandleCreated))
+			{
+				lock (boxes)
+				{
+					if (box.Tag != null) continue;
+					box.Tag = "closed";
+					boxes.Add((string)Get(box, "msgbox_text"));
+				}
+				box.BeginInvoke(new MethodInvoker(box.Close));
+			}
+		}
+
+		static object Get(object o, string name)
+		{
+			for (Type t = o.GetType(); t != null; t = t.BaseType)
+			{
+				FieldInfo fi = t.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+				if (fi != null) return fi.GetValue(o);
+			}
+			throw new MissingFieldException(name);
+		}
+
+		static object Call(object o, string name, params object[] args)
+		{
+			return o.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(o, args);
+		}
+
+		static void Click(object o, string handler)
+		{
+			Call(o, handler, null, EventArgs.Empty);
+		}
+
+		static void Pump(Func<bool> done)
+		{
+			Stopwatch sw = Stopwatch.StartNew();
+			do
+			{
+				Application.DoEvents();
+				Thread.Sleep(10);
+				Assert.Less(sw.ElapsedMilliseconds, 15000, "timed out");
+			} while (!done());
+			Application.DoEvents();
+		}
+
+		//runs act from inside the next modal loop of this thread
+		static void Answer(Action act)
+		{
+			System.Windows.Forms.Timer t = new System.Windows.Forms.Timer();
+			t.Interval = 200;
+			t.Tick += delegate { t.Stop(); act(); };
+			t.Start();
+		}
+
+		string MakeFile(string name, string text)
+		{
+			string path = Path.Combine(dir, name);
+			File.WriteAllText(path, text);
+			return path;
+		}
+
+		string Numbered(int count)
+		{
+			return MakeFile("numbered.txt", String.Concat(Enumerable.Range(1, count).Select(i => "Line " + i + " of the numbered file\r\n")));
+		}
+
+		frmMain Open(string path, Action before = null)
+		{
+			frmMain f = new frmMain(new string[] { path });
+			forms.Add(f);
+			if (before != null) before();
+			f.Show();
+			Wait(f);
+			return f;
+		}
+
+		static void Wait(frmMain f)
+		{
+			Pump(() => !((System.Windows.Forms.Timer)Get(f, "tmr")).Enabled && !((System.Windows.Forms.Timer)Get(f, "threadmon")).Enabled);
+		}
+
+		static List<string> Items(frmMain f)
+		{
+			return f.List.Items.Cast<string>().ToList();
+		}
+
+		[Test]
+		public void TextFileShowsItsLinesAndCaption()
+		{
+			frmMain f = Open(MakeFile("small.txt", "alpha\nbeta\ngamma"));
+			CollectionAssert.AreEqual(new[] { "alpha", "beta", "gamma" }, Items(f));
+			Assert.AreEqual("small.txt: 1-3 of 3 (Unregistered)", f.Text);
+		}
+
+		[Test]
+		public void LineNumbersAndLineEndings()
+		{
+			string path = MakeFile("ends.txt", "a\n\nb");
+			frmMain f = Open(path);
+			CollectionAssert.AreEqual(new[] { "a", "b" }, Items(f), "CR and LF takes a pair as one ending");
+			Click(f, "mnuViewNumbers_Click");
+			CollectionAssert.AreEqual(new[] { "1\ta", "2\tb" }, Items(f));
+			Click(f, "mnuViewNumbers_Click");
+			CollectionAssert.AreEqual(new[] { "a", "b" }, Items(f));
+			f = Open(path, () => Click(forms.Last(), "mnuViewCrorLF_Click"));
+			CollectionAssert.AreEqual(new[] { "a", "", "b" }, Items(f), "CR or LF ends a line at each one");
+		}
+
+		[Test]
+		public void FormFeedShowsPageBreak()
+		{
+			frmMain f = Open(MakeFile("pages.txt", "one\r\ntwo\r\n\fthree\r\n"));
+			List<string> items = Items(f);
+			Assert.AreEqual("two", items[1]);
+			StringAssert.Contains("Page beak", items[2]);
+			Assert.AreEqual("three", items[3]);
+		}
+
+		[Test]
+		public void HexViewReadsHalfARowUnregistered()
+		{
+			frmMain f = Open(MakeFile("small.txt", "alpha\nbeta\ngamma"));
+			Click(f, "mnuFileReopen_Click");
+			Wait(f);
+			List<string> items = Items(f);
+			Assert.AreEqual("00000000   61 6c 70 68 61 0a 62 65  00 00 00 00 00 00 00 00    alpha.be ........", items[0]);
+			Assert.AreEqual(2, items.Count);
+			Assert.AreEqual("small.txt: 00000000-00000010 of 00000010 (Unregistered)", f.Text);
+			StringAssert.Contains("hex display is degraded", boxes.Single());
+		}
+
+		[Test]
+		public void ImageShowsWithUnsupportedLicense()
+		{
+			string path = Path.Combine(dir, "picture.png");
+			using (Bitmap b = new Bitmap(20, 10)) b.Save(path, System.Drawing.Imaging.ImageFormat.Png);
+			frmMain f = new frmMain(new string[] { path });
+			forms.Add(f);
+			f.Show();
+			Application.DoEvents();
+			PictureBox pict = (PictureBox)Get(f, "pict");
+			Assert.IsTrue(pict.Visible);
+			Assert.AreEqual(20, pict.Image.Width);
+			Assert.IsFalse(f.List.Visible);
+			Assert.IsTrue(((Label)Get(f, "lblUnsup")).Visible);
+			Assert.AreEqual("picture.png", f.Text);
+		}
+
+		[Test]
+		public void SettingsSurviveASecondStart()
+		{
+			RegistryKey key = Registry.CurrentUser.CreateSubKey(@"Software\Viewer\Settings");
+			string[] values = { "X", "40", "Y", "30", "W", "700", "H", "300", "FontName", "DejaVu Sans Mono", "FontSize", "-16", "FontBold", "700",
+				"FontItalic", "1", "FontUnderline", "0", "PrnFontName", "DejaVu Serif", "PrnFontSize", "-10", "ColourA", "255", "ColourR", "0", "ColourG", "0", "ColourB", "200" };
+			for (int i = 0; i < values.Length; i += 2) key.SetValue(values[i], values[i + 1]);
+			frmMain f = Open(MakeFile("small.txt", "alpha"));
+			Assert.AreEqual(new Point(40, 30), f.Location);
+			Assert.AreEqual(new Size(700, 300), f.Size);
+			Assert.AreEqual(Color.FromArgb(255, 0, 0, 200), f.List.ForeColor);
+			Font font = f.List.Font;
+			Assert.AreEqual("DejaVu Sans Mono", font.Name);
+			Assert.AreEqual(FontStyle.Bold | FontStyle.Italic, font.Style);
+			LOGFONT lf = new LOGFONT();
+			font.ToLogFont(lf);
+			Assert.AreEqual(-16, lf.lfHeight, "stored again as it was read");
+			Assert.AreEqual("DejaVu Serif", ((Control)Get(f, "rtf")).Font.Name);
+		}
+
+		[Test]
+		public void LinesPastTheThousandthDegradeUnregistered()
+		{
+			frmMain f = Open(Numbered(1200));
+			((ScrollBar)Get(f, "vs")).Value = 998;
+			List<string> items = Items(f);
+			Assert.AreEqual("Line 1000 of the numbered file", items[1], "index 999 is not degraded");
+			Assert.AreEqual("Line 1002 of the numbered file", items[3], "index 1001 is not every third");
+			Assert.AreEqual("Line 1003 of th ... ", items[4], "index 1002 is halved");
+			StringAssert.Contains("1,000th line", boxes.Single());
+		}
+	}
+}
