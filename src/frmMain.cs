@@ -1585,7 +1585,7 @@ namespace Viewer
 			else reg=new Regex(text, RegexOptions.IgnoreCase);
 			ASCIIEncoding ae=new ASCIIEncoding();
 			string line="";
-			for (int i=0;i<lines.Count-1;i++)
+			for (int i=0;i<lines.Count;i++)
 			{
 				if (i<lines.Count-1)
 				{
@@ -1622,7 +1622,7 @@ namespace Viewer
 			ASCIIEncoding ae=new ASCIIEncoding();
 			string line="";
 			
-			for (int i=lines.Count-1;i>0;i--)
+			for (int i=lines.Count-1;i>=0;i--)
 			{
 				if (i<lines.Count-1)
 				{

@@ -227,5 +227,74 @@ namespace Viewer.Tests
 			Assert.AreEqual("Line 1003 of th ... ", items[4], "index 1002 is halved");
 			StringAssert.Contains("1,000th line", boxes.Single());
 		}
+
+		frmFind Find(frmMain f, string text, bool fromEnd, bool matchCase)
+		{
+			if (Get(f, "SearchDlg") == null) Click(f, "mnuViewFind_Click");
+			frmFind find = (frmFind)Get(f, "SearchDlg");
+			forms.Add(find);
+			((TextBox)Get(find, "txtFind")).Text = text;
+			((RadioButton)Get(find, fromEnd ? "optEnd" : "optStart")).Checked = true;
+			((CheckBox)Get(find, "chkCase")).Checked = matchCase;
+			((Button)Get(find, "btnFind")).PerformClick();
+			return find;
+		}
+
+		static string[] Hits(frmFind find)
+		{
+			return ((ListBox)Get(find, "lstResults")).Items.Cast<string>().ToArray();
+		}
+
+		[Test]
+		public void FindFromStartAndFromEnd()
+		{
+			frmMain f = Open(MakeFile("small.txt", "alpha\nbeta\ngamma"));
+			frmFind find = Find(f, "ALPHA|gam+a", false, false);
+			Assert.IsFalse(((MenuItem)Get(f, "mnuViewFind")).Enabled);
+			CollectionAssert.AreEqual(new[] { "1\talpha", "3\tgamma" }, Hits(find));
+			Assert.AreEqual(3, ((ProgressBar)Get(find, "prg")).Value);
+			Find(f, "ALPHA|gam+a", true, false);
+			CollectionAssert.AreEqual(new[] { "3\tgamma", "1\talpha" }, Hits(find));
+			Find(f, "ALPHA|gam+a", false, true);
+			CollectionAssert.AreEqual(new[] { "3\tgamma" }, Hits(find), "match case");
+			find.Close();
+			Assert.IsTrue(((MenuItem)Get(f, "mnuViewFind")).Enabled);
+		}
+
+		[Test]
+		public void DoubleClickedHitIsCentredAndMarked()
+		{
+			frmMain f = Open(Numbered(200));
+			frmFind find = Find(f, "Line 123 ", false, true);
+			ListBox hits = (ListBox)Get(find, "lstResults");
+			hits.SelectedIndex = 0;
+			Call(find, "lstResults_DoubleClick", hits, EventArgs.Empty);
+			CollectionAssert.Contains(Items(f), ">>Line 123 of the numbered file");
+			StringAssert.DoesNotStartWith("numbered.txt: 1-", f.Text);
+		}
+
+		//answers the next save dialog of f with path
+		static void SaveAs(frmMain f, string path)
+		{
+			Answer(() =>
+			{
+				object dlg = Get(f, "dlgSave");
+				((ComboBox)Get(dlg, "fileNameComboBox")).Text = path;
+				((Button)Get(dlg, "openSaveButton")).PerformClick();
+			});
+		}
+
+		[Test]
+		public void SaveSearchResults()
+		{
+			frmMain f = Open(MakeFile("small.txt", "alpha\nbeta\ngamma"));
+			string path = Path.Combine(dir, "hits.txt");
+			Click(f, "mnuFileSaveSearch_Click");
+			Assert.IsFalse(File.Exists(path), "no search dialog yet: nothing is asked or saved");
+			Find(f, "a$", false, false);
+			SaveAs(f, path);
+			Click(f, "mnuFileSaveSearch_Click");
+			Assert.AreEqual("1\talpha\r\n2\tbeta\r\n3\tgamma", File.ReadAllText(path));
+		}
 	}
 }
