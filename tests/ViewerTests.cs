@@ -296,5 +296,69 @@ namespace Viewer.Tests
 			Click(f, "mnuFileSaveSearch_Click");
 			Assert.AreEqual("1\talpha\r\n2\tbeta\r\n3\tgamma", File.ReadAllText(path));
 		}
+
+		//types each value into its box of the region dialog and presses OK
+		static void Type(frmRegion region, params string[] values)
+		{
+			((NumericUpDown)Get(region, "numFirst")).Text = values[0];
+			if (values.Length > 1) ((NumericUpDown)Get(region, "numLast")).Text = values[1];
+			((Button)Get(region, "btnOK")).PerformClick();
+		}
+
+		//answers the next modal region dialog so
+		static void Region(params string[] values)
+		{
+			Answer(() => Type(Application.OpenForms.OfType<frmRegion>().Single(), values));
+		}
+
+		[Test]
+		public void SaveSegmentWritesTheChosenLines()
+		{
+			frmMain f = Open(Numbered(20));
+			Click(f, "mnuViewNumbers_Click");
+			string path = Path.Combine(dir, "segment.txt");
+			Answer(() =>
+			{
+				SaveAs(f, path);
+				Type(Application.OpenForms.OfType<frmRegion>().Single(), "3", "5");
+			});
+			Click(f, "mnuSave_Click");
+			CollectionAssert.AreEqual(new[] { "3\tLine 3 of the numbered file", "4\tLine 4 of the numbered file", "5\tLine 5 of the numbered file" }, File.ReadAllLines(path));
+		}
+
+		[Test]
+		public void GotoLineAndAddress()
+		{
+			frmMain f = Open(Numbered(900));
+			Region("500");
+			Click(f, "mnuViewGoto_Click");
+			StringAssert.StartsWith("numbered.txt: 500-", f.Text);
+			Assert.AreEqual("Line 500 of the numbered file", Items(f)[0]);
+			Click(f, "mnuFileReopen_Click");
+			Wait(f);
+			Region("1F0");
+			Click(f, "mnuViewGoto_Click");
+			StringAssert.StartsWith("000001f0   ", Items(f)[0]);
+		}
+
+		[Test]
+		public void RegionKeepsValuesInRange()
+		{
+			frmMain f = Open(Numbered(10));
+			frmRegion save = new frmRegion(5, 50, 10);
+			frmRegion hex = new frmRegion(3, 10, true);
+			foreach (frmRegion region in new[] { save, hex })
+			{
+				forms.Add(region);
+				region.Main = f;
+				region.Show();
+			}
+			Assert.AreEqual(10, ((NumericUpDown)Get(save, "numLast")).Value, "to-line filled past the end");
+			Assert.AreEqual("20", ((NumericUpDown)Get(hex, "numFirst")).Text, "address of the current line");
+			Type(save, "0", "99");
+			Assert.AreEqual(new[] { 1, 10 }, new[] { f.First, f.Last });
+			Type(hex, "FFFF");
+			Assert.AreEqual(159, f.First, "the last address of 10 rows");
+		}
 	}
 }
