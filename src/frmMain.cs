@@ -1911,10 +1911,10 @@ namespace Viewer
         {
             string homepage = "http://www.fabrikam.example";
             Process proc = new Process();
-            proc.StartInfo.UseShellExecute = true;
+            proc.StartInfo.UseShellExecute = false;
             proc.EnableRaisingEvents = false;
-            proc.StartInfo.FileName = homepage;
-            proc.StartInfo.Arguments = "";
+            proc.StartInfo.FileName = "xdg-open";
+            proc.StartInfo.Arguments = homepage;
             proc.Start();
         }
 
@@ -1922,10 +1922,10 @@ namespace Viewer
         {
             string link = "http://www.fabrikam.example/order.asp";
             Process proc = new Process();
-            proc.StartInfo.UseShellExecute = true;
+            proc.StartInfo.UseShellExecute = false;
             proc.EnableRaisingEvents = false;
-            proc.StartInfo.FileName = link;
-            proc.StartInfo.Arguments = "";
+            proc.StartInfo.FileName = "xdg-open";
+            proc.StartInfo.Arguments = link;
             proc.Start();
         }
 

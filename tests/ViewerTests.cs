@@ -360,5 +360,45 @@ namespace Viewer.Tests
 			Type(hex, "FFFF");
 			Assert.AreEqual(159, f.First, "the last address of 10 rows");
 		}
+
+		[Test]
+		public void RegisterDialogRefusesAWrongKeyAndHandsBackWhatWasTyped()
+		{
+			Registry.CurrentUser.CreateSubKey(@"Software\Viewer\Settings").SetValue("OrderNo", "555");
+			frmMain f = Open(MakeFile("small.txt", "alpha"));
+			string shown = null;
+			bool open = false;
+			Answer(() =>
+			{
+				frmRegister register = Application.OpenForms.OfType<frmRegister>().Single();
+				shown = register.OrderNo;
+				((TextBox)Get(register, "txtOrderNo")).Text = "12345678901234";
+				((TextBox)Get(register, "txtKey")).Text = "wrong key";
+				((Button)Get(register, "btnRegister")).PerformClick();
+				open = register.Visible;
+				((Button)Get(register, "btnCancel")).PerformClick();
+			});
+			Click(f, "mnuHelpRegister_Click");
+			Assert.AreEqual("555", shown);
+			Assert.AreEqual("The registration key entered is not valid", boxes.Single());
+			Assert.IsTrue(open, "a refused key leaves the dialog open");
+			Assert.IsFalse(f.IsReg);
+			StringAssert.EndsWith("(Unregistered)", f.Text);
+			Assert.AreEqual(new[] { "12345678901234", "wrong key" }, new[] { Get(f, "OrderNo"), Get(f, "Key") });
+		}
+
+		[Test]
+		public void WebAndOrderLinksReachTheBrowser()
+		{
+			string log = Path.Combine(dir, "browser.log");
+			string script = MakeFile("browser.sh", "#!/bin/sh\necho \"$1\" >> " + log + "\n");
+			Process.Start("chmod", "+x " + script).WaitForExit();
+			Environment.SetEnvironmentVariable("BROWSER", script);
+			frmMain f = Open(MakeFile("small.txt", "alpha"));
+			Click(f, "mnuHelpAlpha_Click");
+			f.Order();
+			Pump(() => File.Exists(log) && File.ReadAllLines(log).Length == 2);
+			CollectionAssert.AreEquivalent(new[] { "http://www.fabrikam.example", "http://www.fabrikam.example/order.asp" }, File.ReadAllLines(log));
+		}
 	}
 }
