@@ -2064,7 +2064,7 @@ namespace Viewer
             int next=0;
             if (printlast == NoPages)
             {
-                next = lines.Count;
+                next = lines.Count + 1;
             }
             else
             {
@@ -2116,7 +2116,7 @@ namespace Viewer
 						{
 							tempout="";
 						}
-						string temp2=MakeText(i, tempout.TrimEnd());
+						string temp2=MakeText(i, StripCRLF(tempout.TrimEnd()));
                         rtf.Text+=temp2 + "\r\n";
 					}
 				}
@@ -2184,7 +2184,7 @@ namespace Viewer
 						{
 							temp="";
 						}
-						string temp2=MakeText(i, temp.TrimEnd());
+						string temp2=MakeText(i, StripCRLF(temp.TrimEnd()));
                         rtf.Text+=temp2 + "\r\n";
 					}
 				}

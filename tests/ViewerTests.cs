@@ -400,5 +400,45 @@ namespace Viewer.Tests
 			Pump(() => File.Exists(log) && File.ReadAllLines(log).Length == 2);
 			CollectionAssert.AreEquivalent(new[] { "http://www.fabrikam.example", "http://www.fabrikam.example/order.asp" }, File.ReadAllLines(log));
 		}
+
+		[Test]
+		public void PrintFillsTheControlWithAllOrSomePages()
+		{
+			frmMain f = Open(MakeFile("pages.txt", "p1 a\r\np1 b\r\n\fp2 a\r\np2 b\r\n\fp3 a\r\np3 b"));
+			RichTextBox rtf = (RichTextBox)Get(f, "rtf");
+			Call(f, "LoadAllToRtf");
+			Assert.AreEqual("p1 a\r\np1 b\r\n\r\n\fp2 a\r\np2 b\r\n\r\n\fp3 a\r\np3 b\r\n", rtf.Text);
+			foreach (int page in new[] { 2, 3 })
+			{
+				rtf.Text = "";
+				Call(f, "LoadSomeToRtf", page, page);
+				Assert.AreEqual("p" + page + " a\r\np" + page + " b\r\n" + (page == 2 ? "\r\n" : ""), rtf.Text);
+			}
+		}
+
+		[Test]
+		public void PrintPagesRunThroughTheWholeText()
+		{
+			frmMain f = Open(Numbered(300));
+			RTFPrint rtf = (RTFPrint)Get(f, "rtf");
+			Call(f, "LoadAllToRtf");
+			Call(f, "pdoc_BeginPrint", null, null);
+			List<int> ends = new List<int>();
+			using (Bitmap page = new Bitmap(850, 1100))
+			using (Graphics g = Graphics.FromImage(page))
+			{
+				PrintPageEventArgs e = new PrintPageEventArgs(g, new Rectangle(100, 100, 650, 900), new Rectangle(0, 0, 850, 1100), null);
+				do
+				{
+					Call(f, "pdoc_PrintPage", null, e);
+					ends.Add((int)Get(f, "CheckPrint"));
+					Assert.Less(ends.Count, 20, "pages advance");
+				} while (e.HasMorePages);
+			}
+			Assert.AreEqual(rtf.TextLength, ends.Last());
+			int line = "Line 100 of the numbered file\r\n".Length;
+			ends.Insert(0, 0);
+			for (int i = 1; i < ends.Count - 1; i++) Assert.Greater(ends[i] - ends[i - 1], 10 * line, "page " + i);
+		}
 	}
 }
