@@ -2288,7 +2288,7 @@ namespace Viewer
         void mnuViewShellAdd_Click(object sender, System.EventArgs e)
         {
             string userpath =Environment.GetFolderPath(Environment.SpecialFolder.SendTo);
-			string file=userpath+"\\Viewer.lnk";
+			string file=Path.Combine(userpath, "Viewer.lnk");
 			if (!File.Exists (file))
 			{
 				IWshRuntimeLibrary.IWshShell w = new IWshRuntimeLibrary.WshShellClass();
@@ -2308,7 +2308,7 @@ namespace Viewer
         void mnuViewShellRemove_Click(object sender, System.EventArgs e)
         {
             string userpath = Environment.GetFolderPath(Environment.SpecialFolder.SendTo);
-			string file = userpath + "\\Viewer.lnk";
+			string file = Path.Combine(userpath, "Viewer.lnk");
 			if (File.Exists (file))
 			{
 				File.Delete (file);

@@ -440,5 +440,57 @@ namespace Viewer.Tests
 			ends.Insert(0, 0);
 			for (int i = 1; i < ends.Count - 1; i++) Assert.Greater(ends[i] - ends[i - 1], 10 * line, "page " + i);
 		}
+
+		[Test]
+		public void SendToLinkIsAddedAndRemoved()
+		{
+			frmMain f = Open(MakeFile("small.txt", "alpha"));
+			string working = Environment.CurrentDirectory;
+			Environment.CurrentDirectory = dir;
+			try
+			{
+				Click(f, "mnuViewShellAdd_Click");
+				StringAssert.Contains("Exec=\"" + Application.ExecutablePath + "\"", File.ReadAllText(Path.Combine(dir, "Viewer.lnk")));
+				Click(f, "mnuViewShellAdd_Click");
+				Click(f, "mnuViewShellRemove_Click");
+				Assert.IsFalse(File.Exists(Path.Combine(dir, "Viewer.lnk")));
+				Click(f, "mnuViewShellRemove_Click");
+			}
+			finally
+			{
+				Environment.CurrentDirectory = working;
+			}
+			CollectionAssert.AreEqual(new[] { "SendTo link created", "SendTo link already exists", "SendTo link deleted", "SendTo link cannot be deleted" }, boxes);
+		}
+
+		static void Drop(frmMain f, string control, string path)
+		{
+			DragEventArgs e = new DragEventArgs(new DataObject(DataFormats.FileDrop, new[] { path }), 0, 0, 0, DragDropEffects.All, DragDropEffects.None);
+			Call(f, control + "_DragEnter", null, e);
+			Assert.AreEqual(DragDropEffects.All, e.Effect);
+			Call(f, control + "_DragDrop", null, e);
+		}
+
+		[Test]
+		public void DroppedFilesAreOpened()
+		{
+			frmMain f = Open(MakeFile("small.txt", "alpha"));
+			string picture = Path.Combine(dir, "picture.png");
+			using (Bitmap b = new Bitmap(20, 10)) b.Save(picture, System.Drawing.Imaging.ImageFormat.Png);
+			Drop(f, "lst", picture);
+			Assert.IsTrue(((PictureBox)Get(f, "pict")).Visible);
+			Drop(f, "pict", MakeFile("dropped.txt", "one\ntwo"));
+			Wait(f);
+			CollectionAssert.AreEqual(new[] { "one", "two" }, Items(f));
+			Assert.AreEqual("dropped.txt: 1-2 of 2 (Unregistered)", f.Text);
+		}
+
+		[Test]
+		public void CopySegmentPutsTheLinesInViewOnTheClipboard()
+		{
+			frmMain f = Open(MakeFile("small.txt", "alpha\nbeta\ngamma"));
+			Click(f, "mnuCopyClipboard_Click");
+			Assert.AreEqual("alpha\r\nbeta\r\ngamma\r\n", Clipboard.GetText());
+		}
 	}
 }
