@@ -257,6 +257,8 @@ namespace Viewer.Tests
 			CollectionAssert.AreEqual(new[] { "3\tgamma", "1\talpha" }, Hits(find));
 			Find(f, "ALPHA|gam+a", false, true);
 			CollectionAssert.AreEqual(new[] { "3\tgamma" }, Hits(find), "match case");
+			Find(f, "", false, false);
+			CollectionAssert.AreEqual(new[] { "3\tgamma" }, Hits(find), "an empty text is not searched");
 			find.Close();
 			Assert.IsTrue(((MenuItem)Get(f, "mnuViewFind")).Enabled);
 		}
