@@ -109,6 +109,13 @@ namespace Viewer.Tests
 			return path;
 		}
 
+		string MakePicture()
+		{
+			string path = Path.Combine(dir, "picture.png");
+			using (Bitmap b = new Bitmap(20, 10)) b.Save(path, System.Drawing.Imaging.ImageFormat.Png);
+			return path;
+		}
+
 		string Numbered(int count)
 		{
 			return MakeFile("numbered.txt", String.Concat(Enumerable.Range(1, count).Select(i => "Line " + i + " of the numbered file\r\n")));
@@ -182,9 +189,7 @@ namespace Viewer.Tests
 		[Test]
 		public void ImageShowsWithUnsupportedLicense()
 		{
-			string path = Path.Combine(dir, "picture.png");
-			using (Bitmap b = new Bitmap(20, 10)) b.Save(path, System.Drawing.Imaging.ImageFormat.Png);
-			frmMain f = new frmMain(new string[] { path });
+			frmMain f = new frmMain(new string[] { MakePicture() });
 			forms.Add(f);
 			f.Show();
 			Application.DoEvents();
@@ -477,9 +482,7 @@ namespace Viewer.Tests
 		public void DroppedFilesAreOpened()
 		{
 			frmMain f = Open(MakeFile("small.txt", "alpha"));
-			string picture = Path.Combine(dir, "picture.png");
-			using (Bitmap b = new Bitmap(20, 10)) b.Save(picture, System.Drawing.Imaging.ImageFormat.Png);
-			Drop(f, "lst", picture);
+			Drop(f, "lst", MakePicture());
 			Assert.IsTrue(((PictureBox)Get(f, "pict")).Visible);
 			Drop(f, "pict", MakeFile("dropped.txt", "one\ntwo"));
 			Wait(f);
