@@ -644,6 +644,7 @@ namespace Viewer
 
 		void OpenFileText()
 		{
+			vs.Value=0;
 			if (fsscan!=null) 
 			{
 				fsscan.Close();
@@ -1151,6 +1152,11 @@ namespace Viewer
 			{
 				if (mnuViewHex.Checked==false)
 				{	 
+                    if (finished==true)
+                    {   //scanned: the last line, unless a line below starts after the position
+                        lineno = lines.Count - 1;
+                        isreload = false;
+                    }
                     for (int i = 0; i < lines.Count; i++)
                     {
                         long temp = (long)lines[i];
@@ -1444,16 +1450,16 @@ namespace Viewer
 			{
 				if (lines.Count > vs.Maximum)
 				{
-					vs.Value=vs.Maximum - WindowSize();
+					vs.Value=Math.Max(vs.Maximum - WindowSize(), 0);
 				}
 				else
 				{
-					vs.Value=lines.Count - WindowSize();
+					vs.Value=Math.Max(lines.Count - WindowSize(), 0);
 				}
 			}
 			else
 			{
-				vs.Value=vs.Maximum - WindowSize();
+				vs.Value=Math.Max(vs.Maximum - WindowSize(), 0);
 			}
 		}
 

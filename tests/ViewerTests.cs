@@ -280,12 +280,12 @@ namespace Viewer.Tests
 			StringAssert.DoesNotStartWith("numbered.txt: 1-", f.Text);
 		}
 
-		//answers the next save dialog of f with path
-		static void SaveAs(frmMain f, string path)
+		//answers the next save (or the named) file dialog of f with path
+		static void SaveAs(frmMain f, string path, string dialog = "dlgSave")
 		{
 			Answer(() =>
 			{
-				object dlg = Get(f, "dlgSave");
+				object dlg = Get(f, dialog);
 				((ComboBox)Get(dlg, "fileNameComboBox")).Text = path;
 				((Button)Get(dlg, "openSaveButton")).PerformClick();
 			});
@@ -446,6 +446,50 @@ namespace Viewer.Tests
 			int line = "Line 100 of the numbered file\r\n".Length;
 			ends.Insert(0, 0);
 			for (int i = 1; i < ends.Count - 1; i++) Assert.Greater(ends[i] - ends[i - 1], 10 * line, "page " + i);
+		}
+
+		static void Key(frmMain f, Keys key)
+		{
+			Call(f, "lst_KeyDown", null, new KeyEventArgs(key));
+		}
+
+		[Test]
+		public void EndOnAFileShorterThanTheWindow()
+		{
+			frmMain f = Open(MakeFile("five.txt", "1\r\n2\r\n3\r\n4\r\n5"));
+			Key(f, Keys.End);
+			Assert.AreEqual("five.txt: 1-5 of 5 (Unregistered)", f.Text);
+			Click(f, "mnuFileReopen_Click");
+			Wait(f);
+			Key(f, Keys.End);
+			StringAssert.StartsWith("00000000", Items(f)[0]);
+		}
+
+		[Test]
+		public void ReopenAsTextFromTheLastLine()
+		{
+			string last = new string('L', 410);
+			frmMain f = Open(MakeFile("tail.txt", String.Concat(Enumerable.Range(1, 50).Select(i => i + "\r\n")) + last));
+			Click(f, "mnuFileReopen_Click");
+			Wait(f);
+			Key(f, Keys.End);
+			Click(f, "mnuFileReopen_Click");
+			Wait(f);
+			Assert.AreEqual(last, Items(f).Last());
+			StringAssert.EndsWith("-51 of 51 (Unregistered)", f.Text);
+		}
+
+		[Test]
+		public void FileOpenedAfterScrollingStartsAtItsFirstLine()
+		{
+			frmMain f = Open(Numbered(200));
+			ScrollBar vs = (ScrollBar)Get(f, "vs");
+			vs.Value = 150;
+			SaveAs(f, MakeFile("second.txt", String.Concat(Enumerable.Repeat("second\r\n", 30)) + "end"), "dlg");
+			Click(f, "mnuFileOpen_Click");
+			Wait(f);
+			StringAssert.StartsWith("second.txt: 1-", f.Text);
+			Assert.AreEqual(0, vs.Value);
 		}
 
 		[Test]
