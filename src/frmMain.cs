@@ -737,6 +737,7 @@ namespace Viewer
         void OpenFileImage()
         {
             pict.SizeMode=PictureBoxSizeMode.Zoom;
+            pict.Size=ClientSize;	//Mono leaves a hidden control out of the layout when the window is resized
             pict.Image=Image.FromFile(filename);
             ShowCapImage();
         }
@@ -1752,7 +1753,7 @@ namespace Viewer
 				this.Top=Convert.ToInt32(y);
 				this.Left=Convert.ToInt32 (x);
 			}
-			if (h!="")
+			if (h!="" && IsHandleCreated)	//from frmMain_Load: under Mono a size set before the window exists is lost by the anchored controls
 			{
 				this.Width=Convert.ToInt32(w);
 				this.Height=Convert.ToInt32(h);

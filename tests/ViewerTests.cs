@@ -205,12 +205,13 @@ namespace Viewer.Tests
 		public void SettingsSurviveASecondStart()
 		{
 			RegistryKey key = Registry.CurrentUser.CreateSubKey(@"Software\Viewer\Settings");
-			string[] values = { "X", "40", "Y", "30", "W", "700", "H", "300", "FontName", "DejaVu Sans Mono", "FontSize", "-16", "FontBold", "700",
+			string[] values = { "X", "40", "Y", "30", "W", "700", "H", "500", "FontName", "DejaVu Sans Mono", "FontSize", "-16", "FontBold", "700",
 				"FontItalic", "1", "FontUnderline", "0", "PrnFontName", "DejaVu Serif", "PrnFontSize", "-10", "ColourA", "255", "ColourR", "0", "ColourG", "0", "ColourB", "200" };
 			for (int i = 0; i < values.Length; i += 2) key.SetValue(values[i], values[i + 1]);
 			frmMain f = Open(MakeFile("small.txt", "alpha"));
 			Assert.AreEqual(new Point(40, 30), f.Location);
-			Assert.AreEqual(new Size(700, 300), f.Size);
+			Assert.AreEqual(new Size(700, 500), f.Size);
+			Assert.AreEqual(f.ClientSize.Height - 42, f.List.Height, f.List.ItemHeight, "the list keeps its designed gap to the bottom, in whole items");
 			Assert.AreEqual(Color.FromArgb(255, 0, 0, 200), f.List.ForeColor);
 			Font font = f.List.Font;
 			Assert.AreEqual("DejaVu Sans Mono", font.Name);
@@ -219,6 +220,8 @@ namespace Viewer.Tests
 			font.ToLogFont(lf);
 			Assert.AreEqual(-16, lf.lfHeight, "stored again as it was read");
 			Assert.AreEqual("DejaVu Serif", ((Control)Get(f, "rtf")).Font.Name);
+			Drop(f, "lst", MakePicture());
+			Assert.AreEqual(f.ClientSize, ((PictureBox)Get(f, "pict")).Size, "a picture opened later fills the window");
 		}
 
 		[Test]
