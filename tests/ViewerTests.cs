@@ -426,17 +426,17 @@ namespace Viewer.Tests
 			}
 		}
 
-		[Test]
-		public void PrintPagesRunThroughTheWholeText()
+		//prints the whole file through the print control, every sheet drawn on one letter-sized page at a printer's 72 dpi;
+		//returns where each sheet ended
+		static List<int> PrintAll(frmMain f, Bitmap page)
 		{
-			frmMain f = Open(Numbered(300));
-			RTFPrint rtf = (RTFPrint)Get(f, "rtf");
 			Call(f, "LoadAllToRtf");
 			Call(f, "pdoc_BeginPrint", null, null);
 			List<int> ends = new List<int>();
-			using (Bitmap page = new Bitmap(850, 1100))
+			page.SetResolution(72, 72);
 			using (Graphics g = Graphics.FromImage(page))
 			{
+				g.Clear(Color.White);
 				PrintPageEventArgs e = new PrintPageEventArgs(g, new Rectangle(100, 100, 650, 900), new Rectangle(0, 0, 850, 1100), null);
 				do
 				{
@@ -445,10 +445,34 @@ namespace Viewer.Tests
 					Assert.Less(ends.Count, 20, "pages advance");
 				} while (e.HasMorePages);
 			}
-			Assert.AreEqual(rtf.TextLength, ends.Last());
+			return ends;
+		}
+
+		[Test]
+		public void PrintPagesRunThroughTheWholeText()
+		{
+			frmMain f = Open(Numbered(300));
+			List<int> ends;
+			using (Bitmap page = new Bitmap(612, 792)) ends = PrintAll(f, page);
+			Assert.AreEqual(((RTFPrint)Get(f, "rtf")).TextLength, ends.Last());
 			int line = "Line 100 of the numbered file\r\n".Length;
 			ends.Insert(0, 0);
 			for (int i = 1; i < ends.Count - 1; i++) Assert.Greater(ends[i] - ends[i - 1], 10 * line, "page " + i);
+		}
+
+		[Test]
+		public void PrintStartsASheetAtEachFormFeedAndWrapsALongLine()
+		{
+			frmMain f = Open(MakeFile("pages.txt", String.Join(" ", Enumerable.Repeat("wrapped", 100)) + "\r\n\fp2 a\r\n\fp3 a"));
+			RTFPrint rtf = (RTFPrint)Get(f, "rtf");
+			using (Bitmap page = new Bitmap(612, 792))
+			{
+				List<int> ends = PrintAll(f, page);
+				CollectionAssert.AreEqual(new[] { rtf.Text.IndexOf('\f'), rtf.Text.LastIndexOf('\f'), rtf.TextLength }, ends, "a sheet ends before each form feed");
+				//below the first printed line of each sheet, only the long line's end is printed
+				int[] inked = Enumerable.Range(0, 792).Where(y => Enumerable.Range(72, 60).Any(x => page.GetPixel(x, y).R < 128)).ToArray();
+				Assert.Greater(inked.Last() - inked.First(), 3 * rtf.Font.Height, "the long line wraps");
+			}
 		}
 
 		static void Key(frmMain f, Keys key)
