@@ -1703,6 +1703,7 @@ namespace Viewer
 				{
 					templineno=lineno;
 				}
+				vs.Value=0;	//while the streams are closed; tmr_Tick goes back to templineno
 				isreload=true;
                 SwapMenu();
                 if (fsscan!=null) 
