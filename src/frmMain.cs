@@ -1703,7 +1703,7 @@ namespace Viewer
 				{
 					templineno=lineno;
 				}
-				vs.Value=0;	//while the streams are closed; tmr_Tick goes back to templineno
+				vs.Value=0;	//while the streams are closed; tmr_Tick sets the place found again
 				isreload=true;
                 SwapMenu();
                 if (fsscan!=null) 
@@ -1754,7 +1754,7 @@ namespace Viewer
 				this.Top=Convert.ToInt32(y);
 				this.Left=Convert.ToInt32 (x);
 			}
-			if (h!="" && IsHandleCreated)	//from frmMain_Load: under Mono a size set before the window exists is lost by the anchored controls
+			if (h!="" && IsHandleCreated)	//in frmMain_Load only: under Mono the anchored controls lose a size set before the window exists
 			{
 				this.Width=Convert.ToInt32(w);
 				this.Height=Convert.ToInt32(h);
