@@ -645,6 +645,11 @@ namespace Viewer
 		void OpenFileText()
 		{
 			vs.Value=0;
+			if (exec!=null)
+			{	//the scan still running stops before its streams close
+				exec.Abort();
+				exec.Join();
+			}
 			if (fsscan!=null) 
 			{
 				fsscan.Close();
@@ -1706,6 +1711,11 @@ namespace Viewer
 				vs.Value=0;	//while the streams are closed; tmr_Tick sets the place found again
 				isreload=true;
                 SwapMenu();
+				if (exec!=null)
+				{	//the scan still running stops before its streams close
+					exec.Abort();
+					exec.Join();
+				}
                 if (fsscan!=null) 
 				{
 					fsscan.Close();

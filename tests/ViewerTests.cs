@@ -173,6 +173,24 @@ namespace Viewer.Tests
 			Assert.AreEqual("three", items[3]);
 		}
 
+		//opens a file long enough to be still scanned once its first lines show, and hands back that scan
+		Thread Scanning(out frmMain f)
+		{
+			frmMain opened = f = new frmMain(new string[] { Numbered(1000000) });
+			forms.Add(f);
+			f.Show();
+			Pump(() => !((System.Windows.Forms.Timer)Get(opened, "tmr")).Enabled);
+			Thread scan = (Thread)Get(f, "exec");
+			Assert.IsTrue(scan.IsAlive);
+			return scan;
+		}
+
+		//nunit-console keeps a thread's unhandled exception from ending the run, as it ends the program: the scan was stopped, not ended by its closed stream
+		static void AssertStopped(Thread scan)
+		{
+			Assert.AreNotEqual((System.Threading.ThreadState)0, scan.ThreadState & (System.Threading.ThreadState.AbortRequested | System.Threading.ThreadState.Aborted));
+		}
+
 		[Test]
 		public void HexViewReadsHalfARowUnregistered()
 		{
@@ -184,6 +202,11 @@ namespace Viewer.Tests
 			Assert.AreEqual(2, items.Count);
 			Assert.AreEqual("small.txt: 00000000-00000010 of 00000010 (Unregistered)", f.Text);
 			StringAssert.Contains("hex display is degraded", boxes.Single());
+			Thread scan = Scanning(out f);
+			Click(f, "mnuFileReopen_Click");
+			Wait(f);
+			AssertStopped(scan);
+			StringAssert.StartsWith("numbered.txt: 00000000-000000af of ", f.Text);
 		}
 
 		[Test]
@@ -512,11 +535,18 @@ namespace Viewer.Tests
 			frmMain f = Open(Numbered(200));
 			ScrollBar vs = (ScrollBar)Get(f, "vs");
 			vs.Value = 150;
-			SaveAs(f, MakeFile("second.txt", String.Concat(Enumerable.Repeat("second\r\n", 30)) + "end"), "dlg");
+			string second = MakeFile("second.txt", String.Concat(Enumerable.Repeat("second\r\n", 30)) + "end");
+			SaveAs(f, second, "dlg");
 			Click(f, "mnuFileOpen_Click");
 			Wait(f);
 			StringAssert.StartsWith("second.txt: 1-", f.Text);
 			Assert.AreEqual(0, vs.Value);
+			Thread scan = Scanning(out f);
+			Drop(f, "lst", second);
+			Wait(f);
+			AssertStopped(scan);
+			StringAssert.EndsWith(" of 31 (Unregistered)", f.Text);
+			Assert.AreEqual("second", Items(f)[0]);
 		}
 
 		[Test]
