@@ -685,7 +685,7 @@ namespace Viewer
                 lblUnsup.Visible = false;
                 lblUnsup.SendToBack();
             }
-            else if (formats.Contains(fi.Extension))
+            else if (Array.IndexOf(formats.Split(','), fi.Extension.ToLowerInvariant()) > -1)
             {
                 image=true;
                 pict.Visible=true;

@@ -222,6 +222,12 @@ namespace Viewer.Tests
 			Assert.IsFalse(f.List.Visible);
 			Assert.IsTrue(((Label)Get(f, "lblUnsup")).Visible);
 			Assert.AreEqual("picture.png", f.Text);
+			string upper = Path.Combine(dir, "PICTURE.PNG");
+			File.Copy(MakePicture(), upper);
+			Assert.IsTrue(((PictureBox)Get(Open(upper), "pict")).Visible, "the extension is matched in any case");
+			f = Open(MakeFile("notes.p", "alpha"));
+			Assert.IsFalse(((PictureBox)Get(f, "pict")).Visible, "part of an extension in the list is no picture");
+			CollectionAssert.AreEqual(new[] { "alpha" }, Items(f));
 		}
 
 		[Test]
