@@ -1246,6 +1246,7 @@ namespace Viewer
 		void mnuFileExit_Click(object sender, System.EventArgs e)
 		{
 			SaveSettings();
+			this.Closing -= new System.ComponentModel.CancelEventHandler(this.frmMain_Closing);	//saved: closing asks no second time
 			Application.Exit();
 		}
 
