@@ -1123,6 +1123,7 @@ namespace Viewer
 		{
 			filedetail=new FileInfo(filename);
 			exec=new Thread (new ThreadStart (ScanFile));
+			exec.IsBackground=true;
 			lineno=0;
 			lines=new ArrayList();
             pages=new ArrayList();
