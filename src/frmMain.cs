@@ -821,7 +821,7 @@ namespace Viewer
                 Message();
             }
 			finished=true;
-            mnuViewFind.Enabled = true;
+            BeginInvoke(new MethodInvoker(delegate { mnuViewFind.Enabled = true; }));
 		}
 		
 		void Message()
