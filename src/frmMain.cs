@@ -743,7 +743,9 @@ namespace Viewer
         {
             pict.SizeMode=PictureBoxSizeMode.Zoom;
             pict.Size=ClientSize;	//Mono leaves a hidden control out of the layout when the window is resized
+            Image shown=pict.Image;
             pict.Image=Image.FromFile(filename);
+            if (shown!=null) shown.Dispose();
             ShowCapImage();
         }
 
