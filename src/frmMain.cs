@@ -2148,8 +2148,6 @@ namespace Viewer
         void LoadSegmentToRtf()
         {
             string temp = "";
-            ASCIIEncoding ae = new ASCIIEncoding();
-            char ff = Convert.ToChar(12);
             for (int i = 0; i < lst.Items.Count; i++)
             {
                 temp = (string)lst.Items[i];
