@@ -1918,12 +1918,10 @@ namespace Viewer
         {
 		    int x=this.Left + (i * (SystemInformation.CaptionHeight + SystemInformation.BorderSize.Height * 3));
 			int y=this.Top + (i * (SystemInformation.CaptionHeight + SystemInformation.BorderSize.Height * 3));
-			string filename="";
-            filename = Application.ExecutablePath;
 			Process proc=new Process();
 			proc.StartInfo.UseShellExecute=true;
 			proc.EnableRaisingEvents=false;
-			proc.StartInfo.FileName=filename;
+			proc.StartInfo.FileName=Application.ExecutablePath;
 			string args="\"" + name + "\" /x=" + x.ToString() + " /y=" + y.ToString();
 			proc.StartInfo.Arguments=args;
 			proc.Start();
