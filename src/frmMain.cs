@@ -117,14 +117,12 @@ namespace Viewer
                         if (args[i].StartsWith("/x=")) //coords specified
                         {
                             string temp = args[i];
-                            int xfound = Convert.ToInt32(temp.Substring(3, temp.Length - 3));
-                            initialx = xfound;
+                            initialx = Convert.ToInt32(temp.Substring(3, temp.Length - 3));
                         }
                         else if (args[i].StartsWith("/y=")) //coords specified
                         {
                             string temp = args[i];
-                            int yfound = Convert.ToInt32(temp.Substring(3, temp.Length - 3));
-                            initialy = yfound;
+                            initialy = Convert.ToInt32(temp.Substring(3, temp.Length - 3));
                         }
                         else
                         {
@@ -1005,8 +1003,7 @@ namespace Viewer
 					temp=ae.GetString (bytes);
 					if (showlines==true)
 					{
-						int temp2=i+1;
-						temp=temp2.ToString ("n0") + "\t" + temp.ToString ();
+						temp=(i+1).ToString ("n0") + "\t" + temp;
                     }
                     string tocheck = MakeText(i, StripCRLF(temp.TrimEnd()));
                     if (tocheck.StartsWith(ff.ToString()))
@@ -1040,8 +1037,7 @@ namespace Viewer
 						}
 						if (showlines==true)
 						{
-							int temp2=i+1;
-							temp=temp2.ToString ("n0") + "\t" + temp;
+							temp=(i+1).ToString ("n0") + "\t" + temp;
 						}
                         string tocheck = MakeText(i, StripCRLF(temp.TrimEnd()));
                         if (tocheck.StartsWith(ff.ToString()))
@@ -1171,8 +1167,7 @@ namespace Viewer
                         long temp = (long)lines[i];
                         if ((int)temp > templineno * 16)
                         {
-                            temp = i;
-                            lineno = (int)temp;
+                            lineno = i;
                             isreload = false;
                             break;
                         }
