@@ -401,8 +401,7 @@ namespace Viewer
             // menuItem1
             // 
             this.menuItem1.Index = 1;
-            this.menuItem1.Text =
- "-";
+            this.menuItem1.Text = "-";
             // 
             // mnuViewCRandLF
             // 
@@ -423,8 +422,7 @@ namespace Viewer
             this.mnuViewViewOptions.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
             this.mnuViewFont,
             this.mnuViewColour});
-            this.mnuViewViewOptions.Text =
- "&View options";
+            this.mnuViewViewOptions.Text = "&View options";
             // 
             // mnuViewFont
             // 
@@ -620,8 +618,7 @@ namespace Viewer
             this.Menu = this.mnu;
             this.Name = "frmMain";
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
-            this.Text =
- "File viewer";
+            this.Text = "File viewer";
             this.Load += new System.EventHandler(this.frmMain_Load);
             this.Closing += new System.ComponentModel.CancelEventHandler(this.frmMain_Closing);
             this.Resize += new System.EventHandler(this.frmMain_Resize);
